@@ -32,10 +32,8 @@ namespace KNmNovttBD
                 object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 return result == null ? DBNull.Value : result;
             }
-            catch (TimeoutException) {
-                InicializaServer();
-                object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return result == null ? DBNull.Value : result;
+            catch (TimeoutException toe) {
+                throw new COMException(toe.GetType().FullName + Message);
             }
             catch (Exception ex) {
                 throw new COMException(ex.GetType().FullName + ex.Message);
@@ -372,13 +370,8 @@ namespace KNmNovttBD
                 pDataOUT = dataOut;
                 return resul;
             }
-            catch (TimeoutException) {
-                InicializaServer();
-                object[] datos = (object[])pDataIN;
-                object[] dataOut;
-                var resul = com.EjecutarSQL(datos, out dataOut, out pStError);
-                pDataOUT = dataOut;
-                return resul;
+            catch (TimeoutException toe) {
+                throw new COMException(toe.GetType().FullName + "  " + Message);
             }
             catch (Exception ex) {
                 throw new COMException(ex.GetType().FullName + "  " + ex.Message);

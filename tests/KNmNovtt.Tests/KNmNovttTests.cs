@@ -1,7 +1,9 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
 using KNmNovttBD;
 using KNmNovttWCF;
 using Xunit;
@@ -164,6 +166,30 @@ public class KNmNovttTests : IDisposable
 
         var e = Assert.Throws<COMException>(() => bridge.EjecutarSQL(new object[] { "select 1" }, out _, out _));
         Assert.Equal("Usuario o clave no válidos", e.Message);
+    }
+
+    // Lets the bridge's calls time out while the server is still busy with them.
+    void ShortenTimeout()
+    {
+        var channel = (IContextChannel)typeof(KNmNovtt).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(bridge);
+        channel.OperationTimeout = TimeSpan.FromMilliseconds(200);
+    }
+
+    [Fact]
+    public void TimedOutChangesAreNotSentAgain()
+    {
+        Login("ana", "clave", out _, out _);
+        ShortenTimeout();
+        string slowInsert = "insert into NOVEDADES (EMPLEADO) select 'E1' from (with recursive c(x) as (select 1 union all select x + 1 from c where x < 10000000) select count(*) from c)";
+        Assert.Throws<COMException>(() => bridge.EjecutarSQL(new object[] { slowInsert }, out _, out _));
+
+        // The server is still running the insert, so the update waits behind it and times out too.
+        bridge.Set_Appserver("localhost", port.ToString());
+        ShortenTimeout();
+        object delta = new object[] { new object[] { "01", "E2", "C2", 20L, "ana" } };
+        Assert.Throws<COMException>(() => bridge.AS_ApplyUpdates("NOVEDADES", delta, 0, out _, ref owner));
+
+        Assert.Single(Sql("select * from NOVEDADES where EMPLEADO = 'E1'"));
     }
 
     [Fact]
