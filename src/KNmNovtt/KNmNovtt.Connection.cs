@@ -9,7 +9,7 @@ namespace KNmNovttBD
     [Guid("058E9B1D-39BD-46F4-B400-7529D0BB9B09")]
     public interface INoveltyBridge
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string server, string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
@@ -23,18 +23,18 @@ namespace KNmNovttBD
 
     public partial class KNmNovtt : Midas.IAppServer, IDisposable
     {
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string server, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_server = server;
+            g_port = port;
 
-            Object ws = new ServiceWrapper<ServiceReference.IKNmNovttWCF>(valueA, valueB).Channel;
+            Object ws = new ServiceWrapper<ServiceReference.IKNmNovttWCF>(server, port).Channel;
             com = (ServiceReference.IKNmNovttWCF)ws;
         }
 
         void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_server, g_port);
 
             if (((INoveltyBridge)this).ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
                 throw new COMException(g_Txterror);
