@@ -28,15 +28,14 @@ namespace KNmNovttBD
             g_server = server;
             g_port = port;
 
-            Object ws = new ServiceWrapper<ServiceReference.IKNmNovttWCF>(server, port).Channel;
-            com = (ServiceReference.IKNmNovttWCF)ws;
+            com = new ServiceWrapper<ServiceReference.IKNmNovttWCF>(server, port).Channel;
         }
 
         void InicializaServer()
         {
             Set_Appserver(g_server, g_port);
 
-            if (((INoveltyBridge)this).ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
                 throw new COMException(g_Txterror);
         }
 

@@ -313,8 +313,7 @@ namespace KNmNovttBD
         {
             try {
                 object[] datos = (object[])pDataIN;
-                var resul = com.GenerarRMT(datos);
-                return resul;
+                return com.GenerarRMT(datos);
             }
             catch (FaultException fe) {
                 throw new COMException(fe.Message);
